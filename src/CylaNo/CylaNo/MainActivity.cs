@@ -16,7 +16,7 @@ using Android.Locations;
 
 namespace CylaNo
 {
-	[Activity (Label = "MainActivity")]			
+	[Activity (Label = "MainActivity", MainLauncher = true)]			
 	public class MainActivity : Activity, Android.Views.View.IOnTouchListener, Android.Views.GestureDetector.IOnGestureListener
 	{
 		int count = 1;
