@@ -31,6 +31,7 @@ namespace Android
 		readonly List<App.Activity> pila = new();
 		readonly List<string> altreApp = new();
 		readonly Dictionary<Type, App.Service> servizi = new();
+		readonly Dictionary<string, Content.ISharedPreferences> preferenze = new();
 		readonly BlockingCollection<Action> coda = new();
 		int inCorso;
 		DateTime ultimo;
@@ -190,7 +191,7 @@ namespace Android
 			return true;
 		}
 
-		internal Content.ISharedPreferences Preferenze(string nome) => new Content.Preferenze(Path.Combine(Dati, nome + ".prefs"));
+		internal Content.ISharedPreferences Preferenze(string nome) => preferenze.TryGetValue(nome, out var p) ? p : preferenze[nome] = new Content.Preferenze(Path.Combine(Dati, nome + ".prefs"));
 
 		// "@+id/name", "@drawable/name", "@layout/name": its value in the app's Resource class.
 		internal int Risorsa(string rif)
