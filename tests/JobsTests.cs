@@ -12,7 +12,7 @@ using Xunit;
 
 public class JobsTests
 {
-	const string Proxy = "http://127.0.0.1:5181", Sito = "http://www.eventguide.example/", Pagina = Sito + "e/1";
+	const string Proxy = "http://127.0.0.1:5181", Sito = "https://www.eventguide.example/", Pagina = Sito + "e/1";
 
 	static JobsTests() => EventGuideServer.Start(Proxy);
 
@@ -95,7 +95,7 @@ public class JobsTests
 		using Device d = Intro(true, "P1");
 		Assert.Equal("P1:000000000000", MainActivity.Instance.PushToken);
 		d.Do("push " + Pagina + " Concerto in piazza");
-		Vedi(d, "push http://www.eventguide.example/e/8 Mostra", "status bar 0: Concerto in piazza | " + Pagina, "status bar 1: Mostra");
+		Vedi(d, "push " + Sito + "e/8 Mostra", "status bar 0: Concerto in piazza | " + Pagina, "status bar 1: Mostra");
 		Assert.DoesNotContain("status bar 1", Vedi(d, "open 1", "== NotificationActivity", "WebView " + Sito + "e/8"));
 	}
 
@@ -103,7 +103,7 @@ public class JobsTests
 	public void ListaNotifiche()
 	{
 		foreach (string nome in new[] { "Sagra", "Concerto", "Mostra" })
-			new HttpClient().PostAsJsonAsync(Proxy + "/devices/L1/notifications", new { name = nome, url = Pagina + nome, image = Sito + "images/blank.png", category = new { name = nome + "!" } }).Wait();
+			new HttpClient().PostAsJsonAsync(Proxy + "/devices/L1/notifications", new { name = nome, url = Pagina + nome, image = "http://www.eventguide.example/images/blank.png", category = new { name = nome + "!" } }).Wait();
 		using Device d = Intro(false, "L1");
 		string s = Vedi(d, "click NotIcon", "ListView 3 rows");
 		Assert.Matches("Image: ImageView bitmap 1x1\\s+TxtView: TextView \"Mostra\"\\s+TxtDes: TextView \"Mostra!\"\\s+Image(.|\\n)*\"Concerto\"(.|\\n)*\"Sagra\"", s);
@@ -128,7 +128,7 @@ public class JobsTests
 			using Device d = Intro(consenso);
 			d.Do("push " + Pagina + " Evento");
 			Assert.DoesNotContain("progressBar1", Vedi(d, "open 0", "webView1: WebView " + Pagina));
-			Vedi(d, "geo", "location: http://www.eventguide.example " + (consenso ? "allowed" : "refused"));
+			Vedi(d, "geo", "location: https://www.eventguide.example " + (consenso ? "allowed" : "refused"));
 		}
 		using Device n = Intro(true);
 		n.Do("push " + Pagina + " Evento");
@@ -137,6 +137,8 @@ public class JobsTests
 		Assert.Equal(Sito + "e/2", NotificationActivity.Instance.Lasturl);
 		Vedi(n, "link whatsapp://send?text=ciao", "to another app: android.intent.action.VIEW whatsapp://send?text=ciao");
 		Vedi(n, "click relIconMsg", "webView1: WebView " + Sito + "e/2");
+		n.Do("link http://altro.example/");
+		Vedi(n, "geo", "refused");
 		Vedi(n, "click NotIcon", "== FragmentLIstNotification");
 		n.Do("push " + Pagina + " Evento");
 		n.Do("open 0");

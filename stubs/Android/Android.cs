@@ -303,7 +303,7 @@ namespace Android.Graphics
 namespace Android.Graphics.Drawables { public class Drawable { public void SetColorFilter(Color color, PorterDuff.Mode mode) { } public void SetAlpha(int alpha) { } } }
 namespace Android.Webkit
 {
-	public enum CacheModes { Default = -1, NoCache = 2 }
+	public enum CacheModes { NoCache = 2 }
 	public class WebSettings { public bool JavaScriptEnabled { get; set; } public CacheModes CacheMode { get; set; } public void SetGeolocationEnabled(bool flag) { } public void SetGeolocationDatabasePath(string databasePath) { } }
 	public class GeolocationPermissions { public interface ICallback { void Invoke(string origin, bool allow, bool retain); } }
 	public class WebViewClient
@@ -348,8 +348,8 @@ namespace Android.Webkit
 namespace Android.Util
 {
 	public enum ComplexUnitType { Px, Dip }
-	public class DisplayMetrics { public float Density { get; } = 1; }
-	public static class TypedValue { public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value * metrics.Density; }
+	public class DisplayMetrics { }
+	public static class TypedValue { public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value; }
 }
 namespace Android.Locations
 {

@@ -39,7 +39,7 @@ namespace CylaNo
             this.getToolbar().FindViewById<ImageView>(Resource.Id.MenuIconMag).Click += (c, e) => apri(typeof(FragmentSettings));
             this.getToolbar().FindViewById<ImageView>(Resource.Id.NotIcon).Click += (c, e) => apri(typeof(FragmentLIstNotification));
             this.getToolbar().FindViewById<ImageView>(Resource.Id.relIconMsg).Click += (c, e) => webview.Reload();
-            this.getToolbar().FindViewById<ImageView>(Resource.Id.MenuIconMag2).Click += (c, e) => webview.LoadUrl("http://www.eventguide.example/");
+            this.getToolbar().FindViewById<ImageView>(Resource.Id.MenuIconMag2).Click += (c, e) => webview.LoadUrl("https://www.eventguide.example/");
 
             webview = FindViewById<WebView>(Resource.Id.webViewHome);
             webview.Settings.JavaScriptEnabled = true;
@@ -47,7 +47,7 @@ namespace CylaNo
             webview.Settings.SetGeolocationDatabasePath(this.ApplicationContext.FilesDir.Path);
             webview.SetWebViewClient(new WebViewClient());
             webview.SetWebChromeClient(new MyWebViewChromeHome());
-            webview.LoadUrl("http://www.eventguide.example/");
+            webview.LoadUrl("https://www.eventguide.example/");
         }
 
         private void apri(Type pagina)
@@ -73,7 +73,7 @@ namespace CylaNo
     {
         public override void OnGeolocationPermissionsShowPrompt(string origin, GeolocationPermissions.ICallback callback)
         {
-            callback.Invoke(origin, MainActivity.Instance.Location, false);
+            callback.Invoke(origin, MainActivity.Instance.Location && origin.TrimEnd('/') == "https://www.eventguide.example", false);
         }
     }
 }
