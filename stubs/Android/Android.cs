@@ -26,7 +26,6 @@ namespace Android.Net { public class Uri { string testo; public static Uri Parse
 namespace Android.Content.PM
 {
 	[Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
-	public class PackageManager { public Intent GetLaunchIntentForPackage(string packageName) => new Intent(null, Device.Current.Lanciatore); }
 }
 namespace Android.Content.Res
 {
@@ -74,8 +73,6 @@ namespace Android.Content
 	{
 		public const string LocationService = "location", NotificationService = "notification";
 		public Context ApplicationContext => App.Application.Context;
-		public string PackageName => Device.Current.Pacchetto;
-		public PM.PackageManager PackageManager => new();
 		public Res.AssetManager Assets => new();
 		public Res.Resources Resources => new();
 		public Java.IO.File FilesDir => new(Directory.CreateDirectory(Path.Combine(Device.Current.Dati, "files")).FullName);

@@ -10,7 +10,6 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Xml.Linq;
 
 namespace Android
 {
@@ -18,7 +17,7 @@ namespace Android
 	{
 		public static Device Current { get; private set; }
 		public string Serial = "CYLANO0001";
-		internal readonly string Dati, Pacchetto;
+		internal readonly string Dati;
 		internal readonly Type Lanciatore;
 		internal readonly Content.Context App = new App.Application();
 		internal readonly Locations.LocationManager Posizione = new();
@@ -54,7 +53,6 @@ namespace Android
 			Dati = Directory.CreateDirectory(dati).FullName;
 			risorse = app.GetType(app.GetCustomAttribute<Runtime.ResourceDesignerAttribute>().FullName);
 			Lanciatore = app.GetTypes().First(t => t.GetCustomAttribute<App.ActivityAttribute>()?.MainLauncher == true);
-			Pacchetto = (string)XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml")).Root.Attribute("package");
 			WebRequest.DefaultWebProxy = new WebProxy(proxy);
 			new Thread(() =>
 			{

@@ -94,8 +94,7 @@ namespace CylaNo
         {
             Console.WriteLine(position);
             list.SetItemChecked(position, false);
-            Intent launchIntent = this.ApplicationContext.PackageManager.GetLaunchIntentForPackage(this.ApplicationContext.PackageName);
-            launchIntent = new Intent(this, typeof(NotificationActivity));
+            Intent launchIntent = new Intent(this, typeof(NotificationActivity));
             launchIntent.PutExtra("url", notificationList[position].Url);
             StartActivity(launchIntent);
         }
