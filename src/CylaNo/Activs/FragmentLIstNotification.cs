@@ -115,7 +115,7 @@ namespace CylaNo
             {
 
                 Console.WriteLine("Result ListNOT:" + s.StatusCode + "|" + s.Content);
-                if ((int)s.StatusCode == 200)
+                if (s.StatusCode == HttpStatusCode.OK)
                 {
 
                     RunOnUiThread(() =>
@@ -219,8 +219,7 @@ namespace CylaNo
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             Typeface tf = Typeface.CreateFromAsset(super.Assets, "fonts/Lato.ttf");
-            var view = convertView;
-            view = super.LayoutInflater.Inflate(Resource.Layout.ListNotItem, parent, false);
+            var view = super.LayoutInflater.Inflate(Resource.Layout.ListNotItem, parent, false);
             ListNot item = listNot[position];
             view.FindViewById<TextView>(Resource.Id.TxtView).Typeface = tf;
             view.FindViewById<TextView>(Resource.Id.TxtView).Text = item.Nome;
