@@ -1,4 +1,4 @@
-// The jobs on the stand-in device, as a user meets them, against the server stand-in.
+// What a user does on the stand-in device, against the server stand-in.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -10,11 +10,11 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobsTests
+public class CylaNoTests
 {
 	const string Proxy = "http://127.0.0.1:5181", Sito = "https://www.eventguide.example/", Pagina = Sito + "e/1";
 
-	static JobsTests() => EventGuideServer.Start(Proxy);
+	static CylaNoTests() => EventGuideServer.Start(Proxy);
 
 	static Device Nuovo(string dati = null, string serial = "T", string proxy = Proxy) =>
 		new Device(typeof(MainActivity).Assembly, dati ?? Directory.CreateTempSubdirectory().FullName, proxy) { Serial = serial };
