@@ -80,12 +80,12 @@ namespace CylaNo
             list.SetFooterDividersEnabled(false);
             list.SetHeaderDividersEnabled(false);
             list.Divider.SetAlpha(0);
-            list.ItemClick += ChatListItemClick;
+            list.ItemClick += NotificationListItemClick;
 
             LoadData();
         }
 
-        public void ChatListItemClick(object sender, AdapterView.ItemClickEventArgs item)
+        public void NotificationListItemClick(object sender, AdapterView.ItemClickEventArgs item)
         {
             selectItem(item.Position);
         }
@@ -120,7 +120,7 @@ namespace CylaNo
 
                     RunOnUiThread(() =>
                     {
-                        List<ListNot> rsslist = new List<ListNot>();
+                        List<ListNot> receivedList = new List<ListNot>();
 
                         foreach (JsonValue obj in JsonArray.Parse(s.Content))
                         {
@@ -128,10 +128,10 @@ namespace CylaNo
                             string _name = (string)obj["name"];
                             string _image = (string)obj["image"];
                             string _category = (string)obj["category"]["name"];
-                            rsslist.Add(new ListNot(_name, _url, _image, _category));
+                            receivedList.Add(new ListNot(_name, _url, _image, _category));
                         }
 
-                        if (rsslist.Count == 0)
+                        if (receivedList.Count == 0)
                         {
                             LoadL.Visibility = ViewStates.Gone;
                             ListL.Visibility = ViewStates.Gone;
@@ -140,9 +140,9 @@ namespace CylaNo
 
                         else
                         {
-                            for (int si = rsslist.Count - 1; si >= 0; si--)
+                            for (int si = receivedList.Count - 1; si >= 0; si--)
                             {
-                                this.notificationList.Add(rsslist[si]);
+                                this.notificationList.Add(receivedList[si]);
 
                             }
 
