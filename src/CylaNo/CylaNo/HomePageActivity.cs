@@ -73,7 +73,7 @@ namespace CylaNo
     {
         public override void OnGeolocationPermissionsShowPrompt(string origin, GeolocationPermissions.ICallback callback)
         {
-            callback.Invoke(origin, MainActivity.Instance.Location && origin.TrimEnd('/') == "https://www.eventguide.example", false);
+            callback.Invoke(origin, MainActivity.Instance.PosizioneConsentita(origin), false);
         }
     }
 }

@@ -273,6 +273,11 @@ namespace CylaNo
 				pallino5.SetImageResource (Resource.Drawable.pallino_nero);
 			}
 		}
+		// the web views give the position only to the guide's own site, and only with the user's consent
+		public bool PosizioneConsentita(string origin)
+		{
+			return Location && origin.TrimEnd('/') == "https://www.eventguide.example";
+		}
 		public void HandleLocationChanged(object sender, LocationChangedEventArgs e)
 		{
 
